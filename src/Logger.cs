@@ -106,7 +106,16 @@ namespace PRIDETIX.Co.In.Infrastructure
         }
         public void NotifySystemOps(Exception exc)
         {
+            try
+            {
+                System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient();
+                System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage("noreply@mailer.example", ConfigurationManager.AppSettings.Get("SystemOpsMail"), "Exception: " + exc.GetType().ToString(), exc.ToString());
 
+                client.Send(message);
+            }
+            catch (Exception)
+            {
+            }
         }
         public void Log(string Message)
         {
