@@ -33,11 +33,11 @@ $$;
 -- table-valued function: Select * from fn_GetVendors()
 CREATE OR REPLACE FUNCTION fn_GetVendors()
 RETURNS TABLE ("Id" int, "Name" text, "Emailid" text, "Password" text) LANGUAGE sql AS $$
-    SELECT "Id", "Name", "Emailid", "Password" FROM "Vendor" ORDER BY "Id";
+    SELECT * FROM usp_GetVendors();
 $$;
 
 -- scalar function: Select fn_GetVendorCount()
 CREATE OR REPLACE FUNCTION fn_GetVendorCount()
 RETURNS int LANGUAGE sql AS $$
-    SELECT count(*)::int FROM "Vendor";
+    SELECT usp_GetVendorCount();
 $$;
