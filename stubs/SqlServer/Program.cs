@@ -197,6 +197,7 @@ class Program
         }
         catch (Exception e) when (e is NpgsqlException || e is NotSupportedException || e is ArgumentException || e is InvalidCastException || e is OverflowException)
         {
+            objOut.Clear(); // what was written of this reply, a token cut off by the failure among it, is not sent
             objOut.Error(e is PostgresException objPg ? objPg.MessageText : e.Message);
             objOut.Done(bType == 0x01 ? (byte)0xFD : (byte)0xFE, 0x02, 0);
         }
@@ -248,6 +249,8 @@ class Program
         public Tds() { W = new BinaryWriter(objBuffer, Encoding.Unicode); }
 
         public byte[] ToArray() { return objBuffer.ToArray(); }
+
+        public void Clear() { objBuffer.SetLength(0); }
 
         public static byte[] BVarChar(string strValue)
         {
