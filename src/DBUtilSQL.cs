@@ -58,6 +58,9 @@ namespace PRIDETIX.Co.In.Infrastructure
                 oCmd.Parameters.Add(objParam);
             }
 
+            // a failure of an earlier call on this object does not carry over to this one
+            S_OK = 1;
+
             try
             {
 
@@ -464,7 +467,7 @@ namespace PRIDETIX.Co.In.Infrastructure
                 oConn.Open();
 
                 //method execute the command and returns the first columns first integer value as a object
-                iRetValue = (int)oCmd.ExecuteScalar();
+                iRetValue = Convert.ToInt32(oCmd.ExecuteScalar());
 
                 // add the output parameter
                 int iCount = 0;
@@ -663,6 +666,10 @@ namespace PRIDETIX.Co.In.Infrastructure
             }
             finally
             {
+                // clear parameter collection and dispose command and connection
+                mParametersCol.Clear();
+
+                oCmd.Parameters.Clear();
                 oCmd.Dispose();
 
                 oConn.Dispose();
@@ -713,10 +720,19 @@ namespace PRIDETIX.Co.In.Infrastructure
             catch (SqlException SqlExc)
             {
                 objLogger.Log(strLogPath, "Infrastructure.Data--->DBUtilSQL.cs---->GetReader()-->" + pProcedureName + SqlExc.Message);
+                oConn.Dispose();
             }
             catch (Exception e)
             {
                 objLogger.Log(strLogPath, "Infrastructure.Data--->DBUtilSQL.cs---->GetReader()-->" + pProcedureName + e.Message);
+                oConn.Dispose();
+            }
+            finally
+            {
+                // clear parameter collection; the reader keeps the connection open
+                mParametersCol.Clear();
+
+                oCmd.Parameters.Clear();
             }
 
 

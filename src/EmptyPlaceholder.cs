@@ -26,7 +26,9 @@ namespace PRIDETIX.Co.In.Infrastructure
                 client.Send(message);
             }
             catch (Exception ex)
-            { }
+            {
+                throw;
+            }
         }
         public static string RegistrationMailToVendor(string Name, string Emailid, string Password)
         {
@@ -55,7 +57,9 @@ namespace PRIDETIX.Co.In.Infrastructure
                 client.Send(message);
             }
             catch (Exception ex)
-            { }
+            {
+                throw;
+            }
         }
         public static string GetMailtoVendor(string Name, string link)
         {

@@ -21,13 +21,20 @@ namespace PRIDETIX.Co.In.Infrastructure.Tests
     {
         static readonly string strConn = ConfigurationManager.ConnectionStrings["PRIDETIX"].ConnectionString;
 
-        // The three AddParameter forms, ExecuteProcedure and GetOutputParams: the new vendor's Id.
-        static int InsertVendor(string pName, object pPassword)
+        // A DBUtilSQL holding usp_InsertVendor's input parameters.
+        static DBUtilSQL VendorParameters(string pName, object pPassword)
         {
             DBUtilSQL objDB = new DBUtilSQL();
             objDB.AddParameter("@Name", SqlDbType.NVarChar, ParameterDirection.Input, pName);
             objDB.AddParameter("@Emailid", SqlDbType.VarChar, ParameterDirection.Input, pName + "@vendor.example", 100);
             objDB.AddParameter("@Password", SqlDbType.NVarChar, ParameterDirection.Input, pPassword);
+            return objDB;
+        }
+
+        // The three AddParameter forms, ExecuteProcedure and GetOutputParams: the new vendor's Id.
+        static int InsertVendor(string pName, object pPassword)
+        {
+            DBUtilSQL objDB = VendorParameters(pName, pPassword);
             objDB.AddParameter("@Id", SqlDbType.Int, ParameterDirection.Output);
             Assert.Equal(1, objDB.ExecuteProcedure("usp_InsertVendor", strConn));
             return Convert.ToInt32(objDB.GetOutputParams()[0]);
@@ -53,9 +60,13 @@ namespace PRIDETIX.Co.In.Infrastructure.Tests
         public void ExecuteProcedure_UnknownProcedure_Returns0AndLogsSqlException()
         {
             string strProc = "usp_Missing" + Guid.NewGuid().ToString("N");
-            Assert.Equal(0, new DBUtilSQL().ExecuteProcedure(strProc, strConn));
+            DBUtilSQL objDB = new DBUtilSQL();
+            Assert.Equal(0, objDB.ExecuteProcedure(strProc, strConn));
             Assert.Contains("Exception Type: System.Data.SqlClient.SqlException", LoggerTests.LogText());
             Assert.Contains("ExecuteProcedure()-->" + strProc, LoggerTests.LogText());
+
+            // the failure does not carry over to the next call on the same object
+            Assert.Equal(1, objDB.ExecuteProcedure("usp_GetVendorCount", strConn));
         }
 
         [Fact]
@@ -67,6 +78,11 @@ namespace PRIDETIX.Co.In.Infrastructure.Tests
             Assert.Equal(iCount, new DBUtilSQL().ExecuteProcedurenGetScalar("usp_GetVendorCount", strConn));
             Assert.Equal(iCount, new DBUtilSQL().ExecuteUDFAndGetScalarValue("fn_GetVendorCount", strConn));
             Assert.Equal(iCount.ToString(), new DBUtilSQL().GetDataReader("usp_GetVendorCount", strConn));
+
+            // GetDataReader with parameters leaves none behind for the next call on the same object
+            DBUtilSQL objDB = VendorParameters("Count", "pw");
+            Assert.NotEqual("0", objDB.GetDataReader("usp_InsertVendor", strConn));
+            Assert.Equal(iCount + 1, objDB.ExecuteProcedurenGetScalar("usp_GetVendorCount", strConn));
         }
 
         [Fact]
@@ -110,7 +126,11 @@ namespace PRIDETIX.Co.In.Infrastructure.Tests
         public void Readers_StreamTheRows()
         {
             int iId = InsertVendor("Reader", "pw");
-            using (SqlDataReader dr = new DBUtilSQL().GetReader("usp_GetVendors", strConn))
+            // GetReader with parameters leaves none behind for the next call on the same object
+            DBUtilSQL objDB = VendorParameters("Reader", "pw");
+            using (SqlDataReader dr = objDB.GetReader("usp_InsertVendor", strConn))
+                Assert.True(dr.Read());
+            using (SqlDataReader dr = objDB.GetReader("usp_GetVendors", strConn))
             {
                 bool bFound = false;
                 while (dr.Read())

@@ -46,6 +46,14 @@ namespace PRIDETIX.Co.In.Infrastructure.Tests
         }
 
         [Fact]
+        public void SendMail_RejectedRecipient_Throws()
+        {
+            // netDumbster refuses a recipient whose local part is quoted
+            Assert.Throws<System.Net.Mail.SmtpFailedRecipientsException>(() => new Common().SendMail("\"ann smith\"@vendor.example", "Ann", "ann@vendor.example", "pw"));
+            Assert.Throws<System.Net.Mail.SmtpFailedRecipientsException>(() => new Common().SendMail("\"bob smith\"@vendor.example", "bob", "https://app.example/reset"));
+        }
+
+        [Fact]
         public void NotifySystemOps_MailsTheException()
         {
             string strId = Guid.NewGuid().ToString();
