@@ -31,6 +31,9 @@ namespace PRIDETIX.Co.In.Infrastructure.Tests
             Assert.Contains("Dear ANN &amp; CO,", objMail.HtmlBody);
             Assert.Contains("Your Emailid: ann&lt;1&gt;@vendor.example<br>", objMail.HtmlBody);
             Assert.Contains("Your Password: p&quot;w&lt;d&gt;<br>", objMail.HtmlBody);
+
+            // a refused recipient reaches the caller (netDumbster refuses a quoted local part)
+            Assert.Throws<System.Net.Mail.SmtpFailedRecipientsException>(() => new Common().SendMail("\"ann smith\"@vendor.example", "Ann", "ann@vendor.example", "pw"));
         }
 
         [Fact]
@@ -43,13 +46,8 @@ namespace PRIDETIX.Co.In.Infrastructure.Tests
             Assert.Equal("YOUR PASSWORD", objMail.Subject);
             Assert.Contains("Dear BOB,", objMail.HtmlBody);
             Assert.Contains("<a href='https://app.example/reset?id=1&amp;key=&lt;x&gt;'>https://app.example/reset?id=1&amp;key=&lt;x&gt;</a>", objMail.HtmlBody);
-        }
 
-        [Fact]
-        public void SendMail_RejectedRecipient_Throws()
-        {
-            // netDumbster refuses a recipient whose local part is quoted
-            Assert.Throws<System.Net.Mail.SmtpFailedRecipientsException>(() => new Common().SendMail("\"ann smith\"@vendor.example", "Ann", "ann@vendor.example", "pw"));
+            // a refused recipient reaches the caller
             Assert.Throws<System.Net.Mail.SmtpFailedRecipientsException>(() => new Common().SendMail("\"bob smith\"@vendor.example", "bob", "https://app.example/reset"));
         }
 
