@@ -6,12 +6,6 @@ using System.Net;
 
 namespace PRIDETIX.Co.In.Infrastructure
 {
-    public class EmptyPlaceholder
-    {
-
-    }
-
-
     public class Common
     {
         public void SendMail(string ToMail, string Name, string Emailid, string Password)
