@@ -19,7 +19,7 @@ namespace PRIDETIX.Co.In.Infrastructure
                 message.IsBodyHtml = true;
                 client.Send(message);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -50,7 +50,7 @@ namespace PRIDETIX.Co.In.Infrastructure
                 message.IsBodyHtml = true;
                 client.Send(message);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }

@@ -488,7 +488,7 @@ namespace PRIDETIX.Co.In.Infrastructure
                 iRetValue = 0;
                 throw SqlExc;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 S_OK = S_FAIL;
                 iRetValue = 0;
@@ -527,7 +527,7 @@ namespace PRIDETIX.Co.In.Infrastructure
                 mParametersCol.Add(objParam);
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
@@ -550,7 +550,7 @@ namespace PRIDETIX.Co.In.Infrastructure
                 objParam.Size = size;
                 mParametersCol.Add(objParam);
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
@@ -571,7 +571,7 @@ namespace PRIDETIX.Co.In.Infrastructure
                 mParametersCol.Add(objParam);
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
