@@ -41,7 +41,7 @@ namespace PRIDETIX.Co.In.Infrastructure
                         pPathName = LogPath;
                     }
                     StreamWriter swLog = new StreamWriter(pPathName + mLogTime + ".log", true);
-                    String strLogTime = DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.TimeOfDay + " ==> ";
+                    String strLogTime = DateTime.Now.ToShortDateString() + " " + DateTime.Now.TimeOfDay + " ==> ";
                     swLog.WriteLine("-  -  -  -  -  -  -  -  -");
                     swLog.WriteLine(strLogTime + pMsg);
                     swLog.Flush();
@@ -66,7 +66,7 @@ namespace PRIDETIX.Co.In.Infrastructure
                         pPathName = LogPath;
                     }
                     StreamWriter swException = new StreamWriter(pPathName + mLogTime + ".log", true);
-                    String strLogTime = DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.TimeOfDay + " ==> ";
+                    String strLogTime = DateTime.Now.ToShortDateString() + " " + DateTime.Now.TimeOfDay + " ==> ";
                     swException.WriteLine("-  -  -  -  -  -  -  -  -");
                     swException.WriteLine(strLogTime);
                     if (exc.InnerException != null)
@@ -149,7 +149,7 @@ namespace PRIDETIX.Co.In.Infrastructure
                         pPathName = LogPath;
                     }
                     StreamWriter swLog = new StreamWriter(pPathName + mLogTime + ".log", true);
-                    String strLogTime = DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.TimeOfDay + "  TRACE  ==> ";
+                    String strLogTime = DateTime.Now.ToShortDateString() + " " + DateTime.Now.TimeOfDay + "  TRACE  ==> ";
                     swLog.WriteLine("-  -  -  -  -  -  -  -  -");
                     swLog.WriteLine(strLogTime + pMsg);
                     swLog.Flush();
