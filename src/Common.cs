@@ -65,8 +65,7 @@ namespace PRIDETIX.Co.In.Infrastructure
             strMsg.AppendLine("<br><a href='" + WebUtility.HtmlEncode(link) + "'>" + WebUtility.HtmlEncode(link) + "</a><br>");
             strMsg.AppendLine("<br>Date: " + DateTime.Now.ToString("dd-MM-yyyy") + "<br><br>");
 
-            string Link = "";
-            strMsg.AppendLine(Link);
+            strMsg.AppendLine();
             strMsg.Append("</div>");
 
             return strMsg.ToString();
