@@ -535,8 +535,8 @@ namespace PRIDETIX.Co.In.Infrastructure
 
         }
 
-        //Method added to overcome the size property of Stied procedure.
-        //If size is not defined it defaults to the_size of parameter.
+        //Method added to overcome the size property of Stored procedure.
+        //If size is not defined it defaults to the size of parameter.
         public void AddParameter(string pName, SqlDbType pType, ParameterDirection pDirection,
                                     object pValue, int size)
         {
